@@ -437,6 +437,9 @@ namespace Registry_Manager
 
         private void FrmDevice_Resize(object sender, EventArgs e)
         {
+            // Scaling to the screen's font resizes the form inside InitializeComponent, before
+            // Load has set the controls that ResizeControls lays out.
+            if (m_Path == null) return;
             ResizeControls();
         }
 

@@ -398,6 +398,24 @@ namespace IXVALIO.Usage.Checker
 			s = result;
 		}
 
+		/// <summary>
+		/// Scrambles the record in place (encode) or restores it (not encode): each byte is
+		/// moved by the key array's byte for its position.
+		/// </summary>
+		private void Wrap(byte [] data, bool encode)
+		{
+			byte [] array = new byte[10] {11,2,9,4,7,6,5,8,3,10};
+			for(int i=0; i < data.Length; i++)
+			{
+				int shift = array[i % array.Length];
+				if(!encode)
+				{
+					shift = -shift;
+				}
+				data[i] = (byte)(data[i] + shift);
+			}
+		}
+
 		private string GetRegistrationID()
 		{
 			string serialNum = "";

@@ -1,0 +1,82 @@
+using System.IO;
+using System.Windows.Forms;
+using Xunit;
+
+namespace Registry_Manager.Tests
+{
+    public class ViewEditTests
+    {
+        [Fact]
+        public void ViewShowsTheDeviceItsKeysAndTheirValues()
+        {
+            string file = Backup.Sample(Backup.TempFile("view.rbk"));
+            using (var frm = new FrmMain())
+            {
+                frm.Show();
+                Ui.Call(frm, "OpenRegistryFile", file);
+
+                var tree = Ui.Field<TreeView>(frm, "treeRegistry");
+                Assert.Single(tree.Nodes);
+                Assert.Equal("Phone1", tree.Nodes[0].Text);
+                Assert.Equal(2, tree.Nodes[0].Nodes.Count);
+                Ui.Node(tree, @"Phone1\HKEY_CURRENT_USER\Control\Power");
+
+                tree.SelectedNode = Ui.Node(tree, @"Phone1\HKEY_LOCAL_MACHINE\Software\Test");
+                var list = Ui.Field<ListView>(frm, "listDetail");
+                Assert.Equal(3, list.Items.Count);
+                Assert.Equal(new[] { "Count", "REG_DWORD", "-5" }, Ui.Row(list.Items[0]));
+                Assert.Equal(new[] { "Title", "REG_STRING", "Hello" }, Ui.Row(list.Items[1]));
+                Assert.Equal(new[] { "Blob", "REG_BINARY", "0A0B0C" }, Ui.Row(list.Items[2]));
+                Assert.Equal(@"Phone1\HKEY_LOCAL_MACHINE\Software\Test", Ui.Field<TextBox>(frm, "textPath").Text);
+
+                // A file that is not a backup opens nothing: the tree stays as it was.
+                string other = Backup.TempFile("other.txt");
+                File.WriteAllText(other, "not a backup file");
+                Ui.Call(frm, "OpenRegistryFile", other);
+                Assert.Equal("Phone1", tree.Nodes[0].Text);
+            }
+        }
+
+        [Fact]
+        public void EditModifiesAValueAndSaveWritesItToTheSameFile()
+        {
+            string file = Backup.Sample(Backup.TempFile("edit.rbk"));
+            var reg = new RestoreReg();
+            Assert.True(reg.Open(file));
+            using (var frm = new FrmRegEdit(reg))
+            {
+                frm.Show();
+                var tree = Ui.Field<TreeView>(frm, "treeRegistry");
+                tree.SelectedNode = Ui.Node(tree, @"Phone1\HKEY_LOCAL_MACHINE\Software\Test");
+                var list = Ui.Field<ListView>(frm, "listDetail");
+                list.Items[0].Selected = true;
+
+                Ui.Answer(form =>
+                {
+                    var modify = Assert.IsType<FrmModifyValue>(form);
+                    Assert.Equal("Count", modify.NAME);
+                    Assert.Equal("REG_DWORD", modify.TYPE);
+                    Assert.Equal("-5", modify.VALUE);
+                    modify.VALUE = "77";
+                    modify.DialogResult = DialogResult.OK;
+                });
+                Ui.Click(frm, "mitModify_Click");
+                Assert.Equal("77", list.Items[0].SubItems[2].Text);
+                Assert.True(frm.MODIFIED);
+
+                Ui.Click(frm, "mitFileSave_Click");
+                Assert.False(frm.MODIFIED);
+            }
+
+            var again = new RestoreReg();
+            Assert.True(again.Open(file));
+            Assert.Equal("Phone1", again.DeviceName);
+            string subKey, items;
+            again.RetriveKey(out subKey, out items);
+            Assert.Equal(@"Software\Test", subKey);
+            Assert.Equal(Backup.Item("Count", 4, Backup.Dword(77)) + Backup.Item("Title", 1, Backup.Text("Hello"))
+                + Backup.Item("Blob", 3, "0A0B0C"), items);
+            again.Close();
+        }
+    }
+}
