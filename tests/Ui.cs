@@ -37,10 +37,10 @@ namespace Registry_Manager.Tests
         }
 
         /// <summary>
-        /// Answers the modal windows that open from now on, one answer each, in order, and
-        /// returns the texts of the message boxes among them.
+        /// Runs run and answers the modal windows that open meanwhile, one answer each, in order;
+        /// fails unless each answer was used. Returns the texts of the message boxes among them.
         /// </summary>
-        public static List<string> Answer(params Action<Form>[] answers)
+        public static List<string> Answer(Action run, params Action<Form>[] answers)
         {
             var texts = new List<string>();
             var seen = new HashSet<Form>();
@@ -50,15 +50,23 @@ namespace Registry_Manager.Tests
             {
                 foreach (Form form in new List<Form>(EachOpenForm()))
                 {
-                    if (!form.Modal || !form.Visible || !seen.Add(form)) continue;
+                    if (queue.Count == 0 || !form.Modal || !form.Visible || !seen.Add(form)) continue;
                     FieldInfo text = form.GetType().GetField("msgbox_text", Any);
                     if (text != null) texts.Add((string)text.GetValue(form));
                     queue.Dequeue()(form);
-                    if (queue.Count == 0) timer.Stop();
                     return;
                 }
             };
             timer.Start();
+            try
+            {
+                run();
+            }
+            finally
+            {
+                timer.Dispose();
+            }
+            Assert.Empty(queue);
             return texts;
         }
 
@@ -70,6 +78,23 @@ namespace Registry_Manager.Tests
         public static Action<Form> Press(DialogResult result)
         {
             return form => form.DialogResult = result;
+        }
+
+        /// <summary>
+        /// Types a path into a file dialog's name box and presses Open.
+        /// </summary>
+        public static Action<Form> PickFile(string path)
+        {
+            return form =>
+            {
+                foreach (Control control in form.Controls)
+                {
+                    var name = control as ComboBox;
+                    if (name != null && name.DropDownStyle != ComboBoxStyle.DropDownList) name.Text = path;
+                }
+                foreach (Control control in form.Controls)
+                    if (control is Button && control.Text == "Open") ((Button)control).PerformClick();
+            };
         }
 
         public static TreeNode Node(TreeView tree, string fullPath)
@@ -92,6 +117,35 @@ namespace Registry_Manager.Tests
             var cells = new List<string>();
             foreach (ListViewItem.ListViewSubItem cell in item.SubItems) cells.Add(cell.Text);
             return cells.ToArray();
+        }
+    }
+
+    /// <summary>
+    /// A start folder holding FrmMain's working folder c:\InRegMan\ (as Mono reads it under
+    /// MONO_IOMAP=all) and a device folder "Phone2" with "Storage Card\InRegMan"; while it lives it
+    /// is the current folder and, with a device, INMOBDEV_DEVICE names the device folder.
+    /// </summary>
+    sealed class Place : IDisposable
+    {
+        public readonly string Start = Path.Combine(Path.GetTempPath(), "regman-" + Guid.NewGuid().ToString("N"));
+        public readonly string Working, Device;
+        readonly string oldFolder = Environment.CurrentDirectory;
+
+        public Place(bool deviceConnected)
+        {
+            Working = Path.Combine(Start, "c:", "InRegMan");
+            Device = Path.Combine(Start, "Phone2");
+            Directory.CreateDirectory(Working);
+            Directory.CreateDirectory(Path.Combine(Device, "Storage Card", "InRegMan"));
+            Environment.SetEnvironmentVariable("INMOBDEV_DEVICE", deviceConnected ? Device : null);
+            Environment.CurrentDirectory = Start;
+        }
+
+        public void Dispose()
+        {
+            Environment.CurrentDirectory = oldFolder;
+            Environment.SetEnvironmentVariable("INMOBDEV_DEVICE", null);
+            Directory.Delete(Start, true);
         }
     }
 

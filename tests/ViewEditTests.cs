@@ -51,7 +51,7 @@ namespace Registry_Manager.Tests
                 var list = Ui.Field<ListView>(frm, "listDetail");
                 list.Items[0].Selected = true;
 
-                Ui.Answer(form =>
+                Ui.Answer(() => Ui.Click(frm, "mitModify_Click"), form =>
                 {
                     var modify = Assert.IsType<FrmModifyValue>(form);
                     Assert.Equal("Count", modify.NAME);
@@ -60,7 +60,6 @@ namespace Registry_Manager.Tests
                     modify.VALUE = "77";
                     modify.DialogResult = DialogResult.OK;
                 });
-                Ui.Click(frm, "mitModify_Click");
                 Assert.Equal("77", list.Items[0].SubItems[2].Text);
                 Assert.True(frm.MODIFIED);
 

@@ -308,8 +308,9 @@ namespace Registry_Manager
                 for ( int i = 0; i < numOfFiles; i++ )
                 {
                     fn = dlgOpen.FileNames[ i ];
-                    slashIndex = fn.LastIndexOf('\\');
-                    // If there is no backslash, LastIndexOf returns -1 and the whole name is used.
+                    slashIndex = fn.LastIndexOf( Path.DirectorySeparatorChar );
+                    // The name is cut at the PC's own separator, a backslash on Windows and '/' under
+                    // Mono on Linux. If there is none, LastIndexOf returns -1 and the whole name is used.
                     destFile = fn.Substring( slashIndex + 1 );
                     destFile = String.Format( "{0}{1}", destPath, destFile );
 

@@ -59,30 +59,24 @@ namespace IXVALIO.PInvoke_InMobDev
         /// <summary>
         /// Offsets follow the native layout: three 8-byte FILETIMEs starting at 4 end at 28, and
         /// Name at 40 holds 260 UTF-16 characters. The struct's own CharSet keeps Name Unicode even
-        /// in imports declared without one.
+        /// in imports declared without one. The layout is sequential, as every field falls on its
+        /// offset in order; Mono passes an explicit layout that holds a string unconverted.
         /// </summary>
-        [StructLayout(LayoutKind.Explicit, CharSet=System.Runtime.InteropServices.CharSet.Unicode)]
+        [StructLayout(LayoutKind.Sequential, CharSet=System.Runtime.InteropServices.CharSet.Unicode)]
         public struct CE_FIND_DATA
         {
-            [FieldOffset(0)]
             public uint dwFileAttributes;
-            [FieldOffset(4)]
             public FILETIME ftCreationTime;
-            [FieldOffset(12)]
             public FILETIME ftLastAccessTime;
-            [FieldOffset(20)]
             public FILETIME ftLastWriteTime;
             /// <summary>
             /// The full size is ((ulong)nFileSizeHigh &lt;&lt; 32) | nFileSizeLow, so high 1 and
             /// low 0 give 4 GiB.
             /// </summary>
-            [FieldOffset(28)]
             public uint nFileSizeHigh;
-            [FieldOffset(32)]
             public uint nFileSizeLow;
-            [FieldOffset(36)]
             public uint dwOID;
-            [FieldOffset(40), MarshalAs(UnmanagedType.ByValTStr, SizeConst=260)]
+            [MarshalAs(UnmanagedType.ByValTStr, SizeConst=260)]
             public string Name;
         }
         #endregion
