@@ -81,9 +81,9 @@ namespace Registry_Manager.Tests
         }
 
         /// <summary>
-        /// Types a path into a file dialog's name box and presses Open.
+        /// Types a path into a file dialog's name box and presses its Open (or Save) button.
         /// </summary>
-        public static Action<Form> PickFile(string path)
+        public static Action<Form> PickFile(string path, string button = "Open")
         {
             return form =>
             {
@@ -93,7 +93,7 @@ namespace Registry_Manager.Tests
                     if (name != null && name.DropDownStyle != ComboBoxStyle.DropDownList) name.Text = path;
                 }
                 foreach (Control control in form.Controls)
-                    if (control is Button && control.Text == "Open") ((Button)control).PerformClick();
+                    if (control is Button && control.Text == button) ((Button)control).PerformClick();
             };
         }
 

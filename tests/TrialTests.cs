@@ -1,0 +1,98 @@
+using System;
+using System.Windows.Forms;
+using IXVALIO.Usage.Checker;
+using IXVALIO.Utilities;
+using Microsoft.Win32;
+using Xunit;
+
+namespace Registry_Manager.Tests
+{
+    /// <summary>
+    /// Each test starts from no trial record and a phone with a serial, and leaves no record.
+    /// </summary>
+    public class TrialTests : IDisposable
+    {
+        const string RecordKey = @"Software\Privonor";
+        readonly CApp app = new CApp("RegMan", "A1B2C3", "1.0");
+
+        public TrialTests()
+        {
+            Registry.CurrentUser.DeleteSubKeyTree(RecordKey, false);
+            Environment.SetEnvironmentVariable("CELLCORE_SERIAL", "356938035643809");
+        }
+
+        public void Dispose()
+        {
+            Registry.CurrentUser.DeleteSubKeyTree(RecordKey, false);
+            Environment.SetEnvironmentVariable("CELLCORE_SERIAL", null);
+        }
+
+        bool VApp(params Action<Form>[] answers)
+        {
+            bool ok = false;
+            Ui.Answer(() => ok = app.VApp(30), answers);
+            return ok;
+        }
+
+        [Fact]
+        public void TheFirstRunRegistersTheTrialAndLaterRunsKeepCounting()
+        {
+            bool ok = false;
+            var texts = Ui.Answer(() => ok = app.VApp(30), Ui.Press(DialogResult.Cancel));
+            Assert.True(ok);
+            Assert.StartsWith("Days remaining: 30\n", Assert.Single(texts));
+            Assert.NotNull(Registry.CurrentUser.OpenSubKey(RecordKey));
+
+            texts = Ui.Answer(() => ok = app.VApp(30), Ui.Press(DialogResult.Cancel));
+            Assert.True(ok);
+            Assert.StartsWith("Days remaining: 30\n", Assert.Single(texts));
+        }
+
+        [Fact]
+        public void ATrialThatHasEndedFails()
+        {
+            VApp(Ui.Press(DialogResult.Cancel));
+            var check = new VCheck("RegMan", "A1B2C3");
+            var record = (byte[])Ui.Call(check, "GetData");
+            BitConverter.GetBytes(2000).CopyTo(record, 6);
+            Ui.Call(check, "SetData", record);
+
+            bool ok = true;
+            var texts = Ui.Answer(() => ok = app.VApp(30), Ui.Press(DialogResult.Cancel));
+            Assert.False(ok);
+            Assert.StartsWith("Days remaining: 0\n", Assert.Single(texts));
+        }
+
+        [Fact]
+        public void ATypedRegistrationCodeIsRefusedAndTheTrialStaysAsItWas()
+        {
+            VApp(Ui.Press(DialogResult.Cancel));
+            string deviceId = null;
+            bool ok = false;
+            var texts = Ui.Answer(() => ok = app.VApp(30), Ui.Press(DialogResult.OK), form =>
+            {
+                var reg = Assert.IsType<FrmReg>(form);
+                deviceId = reg.DEVICEID;
+                Ui.Field<TextBox>(reg, "tbCode").Text = "3A5B1";
+                Ui.Click(reg, "btnOK_Click");
+            }, Ui.Press(DialogResult.OK));
+
+            Assert.True(ok);
+            Assert.NotEmpty(deviceId);
+            Assert.Equal("Sorry, registration code is not correct", texts[1]);
+            var record = (byte[])Ui.Call(new VCheck("RegMan", "A1B2C3"), "GetData");
+            Assert.Equal(30, BitConverter.ToInt32(record, 2));
+        }
+
+        [Fact]
+        public void WithoutASerialTheCheckFails()
+        {
+            Environment.SetEnvironmentVariable("CELLCORE_SERIAL", null);
+            bool ok = true;
+            var texts = Ui.Answer(() => ok = app.VApp(30), Ui.Press(DialogResult.OK));
+            Assert.False(ok);
+            Assert.StartsWith("Device is in Flight Mode.", Assert.Single(texts));
+            Assert.Null(Registry.CurrentUser.OpenSubKey(RecordKey));
+        }
+    }
+}
