@@ -126,6 +126,9 @@ namespace Registry_Manager
                 this.data = new byte[this.bufSize];
             }
             len = FileIO.Read(fs, data, this.bufSize, _encrypt);
+            // A shorter last read leaves the previous chunk's bytes past len; they are cleared so
+            // that the key search finds no stale block there.
+            Array.Clear(data, len, data.Length - len);
             if (len == 0)
             {
                 return null;
