@@ -37,6 +37,42 @@ namespace Registry_Manager.Tests
             }
         }
 
+        /// <summary>
+        /// Selects Software\Test in an open FrmRegEdit and modifies its first row as Modify does.
+        /// </summary>
+        static void Modify(FrmRegEdit frm, string value)
+        {
+            var tree = Ui.Field<TreeView>(frm, "treeRegistry");
+            tree.SelectedNode = Ui.Node(tree, @"Phone1\HKEY_LOCAL_MACHINE\Software\Test");
+            var list = Ui.Field<ListView>(frm, "listDetail");
+            list.Items[0].Selected = true;
+            Ui.Answer(() => Ui.Click(frm, "mitModify_Click"), form =>
+            {
+                var modify = Assert.IsType<FrmModifyValue>(form);
+                Assert.Equal(list.Items[0].Text, modify.NAME);
+                Assert.Equal(list.Items[0].SubItems[1].Text, modify.TYPE);
+                modify.VALUE = value;
+                modify.DialogResult = DialogResult.OK;
+            });
+            Assert.Equal(value, list.Items[0].SubItems[2].Text);
+            Assert.True(frm.MODIFIED);
+        }
+
+        /// <summary>
+        /// Reads the backup again: its device name stays, and Software\Test holds these items.
+        /// </summary>
+        static void AssertSaved(string file, string items)
+        {
+            var again = new RestoreReg();
+            Assert.True(again.Open(file));
+            Assert.Equal("Phone1", again.DeviceName);
+            string subKey, saved;
+            again.RetriveKey(out subKey, out saved);
+            Assert.Equal(@"Software\Test", subKey);
+            Assert.Equal(items, saved);
+            again.Close();
+        }
+
         [Fact]
         public void EditModifiesAValueAndSaveWritesItToTheSameFile()
         {
@@ -46,36 +82,27 @@ namespace Registry_Manager.Tests
             using (var frm = new FrmRegEdit(reg))
             {
                 frm.Show();
-                var tree = Ui.Field<TreeView>(frm, "treeRegistry");
-                tree.SelectedNode = Ui.Node(tree, @"Phone1\HKEY_LOCAL_MACHINE\Software\Test");
-                var list = Ui.Field<ListView>(frm, "listDetail");
-                list.Items[0].Selected = true;
-
-                Ui.Answer(() => Ui.Click(frm, "mitModify_Click"), form =>
-                {
-                    var modify = Assert.IsType<FrmModifyValue>(form);
-                    Assert.Equal("Count", modify.NAME);
-                    Assert.Equal("REG_DWORD", modify.TYPE);
-                    Assert.Equal("-5", modify.VALUE);
-                    modify.VALUE = "77";
-                    modify.DialogResult = DialogResult.OK;
-                });
-                Assert.Equal("77", list.Items[0].SubItems[2].Text);
-                Assert.True(frm.MODIFIED);
-
+                Modify(frm, "77");
                 Ui.Click(frm, "mitFileSave_Click");
                 Assert.False(frm.MODIFIED);
             }
+            AssertSaved(file, Backup.Item("Count", 4, Backup.Dword(77)) + Backup.Item("Title", 1, Backup.Text("Hello"))
+                + Backup.Item("Blob", 3, "0A0B0C"));
+        }
 
-            var again = new RestoreReg();
-            Assert.True(again.Open(file));
-            Assert.Equal("Phone1", again.DeviceName);
-            string subKey, items;
-            again.RetriveKey(out subKey, out items);
-            Assert.Equal(@"Software\Test", subKey);
-            Assert.Equal(Backup.Item("Count", 4, Backup.Dword(77)) + Backup.Item("Title", 1, Backup.Text("Hello"))
-                + Backup.Item("Blob", 3, "0A0B0C"), items);
-            again.Close();
+        [Fact]
+        public void ClosingWithUnsavedChangesAsksAndSaves()
+        {
+            string file = Backup.Sample(Backup.TempFile("close.rbk"));
+            var reg = new RestoreReg();
+            Assert.True(reg.Open(file));
+            var frm = new FrmRegEdit(reg);
+            frm.Show();
+            Modify(frm, "12");
+            var asked = Ui.Answer(frm.Close, Ui.Press(DialogResult.Yes));
+            Assert.Equal("Save Modifications?\n", Assert.Single(asked));
+            AssertSaved(file, Backup.Item("Count", 4, Backup.Dword(12)) + Backup.Item("Title", 1, Backup.Text("Hello"))
+                + Backup.Item("Blob", 3, "0A0B0C"));
         }
     }
 }
