@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Windows.Forms;
 using IXVALIO.Usage.Checker;
 using IXVALIO.Utilities;
@@ -27,23 +28,27 @@ namespace Registry_Manager.Tests
             Environment.SetEnvironmentVariable("CELLCORE_SERIAL", null);
         }
 
-        bool VApp(params Action<Form>[] answers)
+        /// <summary>
+        /// Runs VApp(30), answering its windows; returns the texts of its message boxes.
+        /// </summary>
+        List<string> VApp(out bool ok, params Action<Form>[] answers)
         {
-            bool ok = false;
-            Ui.Answer(() => ok = app.VApp(30), answers);
-            return ok;
+            bool result = false;
+            var texts = Ui.Answer(() => result = app.VApp(30), answers);
+            ok = result;
+            return texts;
         }
 
         [Fact]
         public void TheFirstRunRegistersTheTrialAndLaterRunsKeepCounting()
         {
-            bool ok = false;
-            var texts = Ui.Answer(() => ok = app.VApp(30), Ui.Press(DialogResult.Cancel));
+            bool ok;
+            var texts = VApp(out ok, Ui.Press(DialogResult.Cancel));
             Assert.True(ok);
             Assert.StartsWith("Days remaining: 30\n", Assert.Single(texts));
             Assert.NotNull(Registry.CurrentUser.OpenSubKey(RecordKey));
 
-            texts = Ui.Answer(() => ok = app.VApp(30), Ui.Press(DialogResult.Cancel));
+            texts = VApp(out ok, Ui.Press(DialogResult.Cancel));
             Assert.True(ok);
             Assert.StartsWith("Days remaining: 30\n", Assert.Single(texts));
         }
@@ -51,14 +56,14 @@ namespace Registry_Manager.Tests
         [Fact]
         public void ATrialThatHasEndedFails()
         {
-            VApp(Ui.Press(DialogResult.Cancel));
+            bool ok;
+            VApp(out ok, Ui.Press(DialogResult.Cancel));
             var check = new VCheck("RegMan", "A1B2C3");
             var record = (byte[])Ui.Call(check, "GetData");
             BitConverter.GetBytes(2000).CopyTo(record, 6);
             Ui.Call(check, "SetData", record);
 
-            bool ok = true;
-            var texts = Ui.Answer(() => ok = app.VApp(30), Ui.Press(DialogResult.Cancel));
+            var texts = VApp(out ok, Ui.Press(DialogResult.Cancel));
             Assert.False(ok);
             Assert.StartsWith("Days remaining: 0\n", Assert.Single(texts));
         }
@@ -66,10 +71,10 @@ namespace Registry_Manager.Tests
         [Fact]
         public void ATypedRegistrationCodeIsRefusedAndTheTrialStaysAsItWas()
         {
-            VApp(Ui.Press(DialogResult.Cancel));
+            bool ok;
+            VApp(out ok, Ui.Press(DialogResult.Cancel));
             string deviceId = null;
-            bool ok = false;
-            var texts = Ui.Answer(() => ok = app.VApp(30), Ui.Press(DialogResult.OK), form =>
+            var texts = VApp(out ok, Ui.Press(DialogResult.OK), form =>
             {
                 var reg = Assert.IsType<FrmReg>(form);
                 deviceId = reg.DEVICEID;
@@ -88,8 +93,8 @@ namespace Registry_Manager.Tests
         public void WithoutASerialTheCheckFails()
         {
             Environment.SetEnvironmentVariable("CELLCORE_SERIAL", null);
-            bool ok = true;
-            var texts = Ui.Answer(() => ok = app.VApp(30), Ui.Press(DialogResult.OK));
+            bool ok;
+            var texts = VApp(out ok, Ui.Press(DialogResult.OK));
             Assert.False(ok);
             Assert.StartsWith("Device is in Flight Mode.", Assert.Single(texts));
             Assert.Null(Registry.CurrentUser.OpenSubKey(RecordKey));

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 using IXVALIO.Utilities.FileIO;
@@ -48,7 +49,7 @@ namespace Registry_Manager.Tests
             var timer = new Timer { Interval = 50 };
             timer.Tick += (s, e) =>
             {
-                foreach (Form form in new List<Form>(EachOpenForm()))
+                foreach (Form form in Application.OpenForms.Cast<Form>().ToList())
                 {
                     if (queue.Count == 0 || !form.Modal || !form.Visible || !seen.Add(form)) continue;
                     FieldInfo text = form.GetType().GetField("msgbox_text", Any);
@@ -68,11 +69,6 @@ namespace Registry_Manager.Tests
             }
             Assert.Empty(queue);
             return texts;
-        }
-
-        static IEnumerable<Form> EachOpenForm()
-        {
-            foreach (Form form in Application.OpenForms) yield return form;
         }
 
         public static Action<Form> Press(DialogResult result)
