@@ -116,9 +116,10 @@ namespace Registry_Manager.Tests
         }
 
         [Fact]
-        public void ParsersStopAtANonDigitAndRefuseANonHexCharacter()
+        public void ParsersStopAtANonDigitReadAMinusSignAndRefuseANonHexCharacter()
         {
             Assert.Equal(12, Conv.StringToInt32("12x4"));
+            Assert.Equal(-5, Conv.StringToInt32("-5"));
             Assert.Throws<ArgumentException>(() => FileIO.StringToHex("0G"));
         }
     }

@@ -48,7 +48,7 @@ namespace Registry_Manager.Tests
         }
 
         [Fact]
-        public void CreateOutputFileBySaveDialogCreatesTheInitialFolder()
+        public void CreateOutputFileByDialogOrByPathCreatesTheMissingFolder()
         {
             string folder = Backup.TempFile("new-folder");
             if (Directory.Exists(folder)) Directory.Delete(folder, true);
@@ -58,6 +58,10 @@ namespace Registry_Manager.Tests
             Assert.True(Directory.Exists(folder));
             Assert.Equal(Path.Combine(folder, "saved.rbk"), stream.Name);
             stream.Close();
+
+            string byPath = Path.Combine(folder, "new", "out.rbk");
+            FileIO.CreateOutputFile(byPath).Close();
+            Assert.True(File.Exists(byPath));
         }
     }
 }

@@ -38,23 +38,23 @@ namespace Registry_Manager.Tests
         }
 
         /// <summary>
-        /// Selects Software\Test in an open FrmRegEdit and modifies its first row as Modify does.
+        /// Selects Software\Test in an open FrmRegEdit and modifies the given row as Modify does.
         /// </summary>
-        static void Modify(FrmRegEdit frm, string value)
+        static void Modify(FrmRegEdit frm, int row, string value)
         {
             var tree = Ui.Field<TreeView>(frm, "treeRegistry");
             tree.SelectedNode = Ui.Node(tree, @"Phone1\HKEY_LOCAL_MACHINE\Software\Test");
             var list = Ui.Field<ListView>(frm, "listDetail");
-            list.Items[0].Selected = true;
+            list.Items[row].Selected = true;
             Ui.Answer(() => Ui.Click(frm, "mitModify_Click"), form =>
             {
                 var modify = Assert.IsType<FrmModifyValue>(form);
-                Assert.Equal(list.Items[0].Text, modify.NAME);
-                Assert.Equal(list.Items[0].SubItems[1].Text, modify.TYPE);
+                Assert.Equal(list.Items[row].Text, modify.NAME);
+                Assert.Equal(list.Items[row].SubItems[1].Text, modify.TYPE);
                 modify.VALUE = value;
                 modify.DialogResult = DialogResult.OK;
             });
-            Assert.Equal(value, list.Items[0].SubItems[2].Text);
+            Assert.Equal(value, list.Items[row].SubItems[2].Text);
             Assert.True(frm.MODIFIED);
         }
 
@@ -74,7 +74,7 @@ namespace Registry_Manager.Tests
         }
 
         [Fact]
-        public void EditModifiesAValueAndSaveWritesItToTheSameFile()
+        public void EditModifiesAValueAndSaveWritesItToTheSameFileKeepingANegativeDword()
         {
             string file = Backup.Sample(Backup.TempFile("edit.rbk"));
             var reg = new RestoreReg();
@@ -82,11 +82,11 @@ namespace Registry_Manager.Tests
             using (var frm = new FrmRegEdit(reg))
             {
                 frm.Show();
-                Modify(frm, "77");
+                Modify(frm, 1, "Bye");
                 Ui.Click(frm, "mitFileSave_Click");
                 Assert.False(frm.MODIFIED);
             }
-            AssertSaved(file, Backup.Item("Count", 4, Backup.Dword(77)) + Backup.Item("Title", 1, Backup.Text("Hello"))
+            AssertSaved(file, Backup.Item("Count", 4, Backup.Dword(-5)) + Backup.Item("Title", 1, Backup.Text("Bye"))
                 + Backup.Item("Blob", 3, "0A0B0C"));
         }
 
@@ -98,7 +98,7 @@ namespace Registry_Manager.Tests
             Assert.True(reg.Open(file));
             var frm = new FrmRegEdit(reg);
             frm.Show();
-            Modify(frm, "12");
+            Modify(frm, 0, "12");
             var asked = Ui.Answer(frm.Close, Ui.Press(DialogResult.Yes));
             Assert.Equal("Save Modifications?\n", Assert.Single(asked));
             AssertSaved(file, Backup.Item("Count", 4, Backup.Dword(12)) + Backup.Item("Title", 1, Backup.Text("Hello"))

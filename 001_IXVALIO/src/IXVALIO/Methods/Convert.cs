@@ -48,16 +48,17 @@ namespace IXVALIO.Methods
 		#region  String to Int32
 
 		/// <summary>
-		/// Parses leading decimal digits and stops at the first non-digit; "12x" gives 12, "" or
-		/// "-5" gives 0. No overflow check.
+		/// Parses leading decimal digits after an optional minus sign and stops at the first
+		/// non-digit; "12x" gives 12, "-5" gives -5, "" gives 0. No overflow check.
 		/// </summary>
 		public static Int32 StringToInt32 (String s)
 			{
 			char c;
 			Int32 i = 0;
 			int len = s.Length;
+			bool negative = len > 0 && s [0] == '-';
 
-			for (int index = 0; index < len; index++)
+			for (int index = negative ? 1 : 0; index < len; index++)
 				{
 				c = s [index];
 				if (c < '0' || c > '9') break;
@@ -65,7 +66,7 @@ namespace IXVALIO.Methods
 				i += c - '0';
 				}
 
-			return i;
+			return negative ? -i : i;
 			}
 
 		#endregion

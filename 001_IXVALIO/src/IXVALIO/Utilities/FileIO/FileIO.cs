@@ -143,14 +143,14 @@ namespace IXVALIO.Utilities.FileIO
 			// Check directory
 			int index = -1;
 			int index2 = 0;
-			// Finds the last backslash; everything up to and including it is the folder to create.
-			while ((index2 = s.IndexOf ('\\', index2)) >= 0)
+			// Finds the last directory separator; everything up to and including it is the folder to create.
+			while ((index2 = s.IndexOf (Path.DirectorySeparatorChar, index2)) >= 0)
 				{
 				index = index2;
 				index2++;
 				}
 
-				// With no backslash, index stays -1 and s becomes empty, so no folder is created.
+				// With no separator, index stays -1 and s becomes empty, so no folder is created.
 				s = s.Substring (0, index + 1);
 			if (s.Length > 0)
 				{
