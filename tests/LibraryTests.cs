@@ -23,7 +23,7 @@ namespace Registry_Manager.Tests
         }
 
         [Fact]
-        public void FileDlgAsksBeforeOverwritingAndCancelGivesNo()
+        public void FileDlgAsksBeforeOverwritingOpensOnlyAFileThatIsThereAndCancelGivesNo()
         {
             string folder = Path.GetDirectoryName(Backup.TempFile("x")) + "/";
             File.WriteAllText(folder + "old.rbk", "old");
@@ -38,6 +38,26 @@ namespace Registry_Manager.Tests
                 Assert.Equal(DialogResult.OK, result);
                 Assert.Equal(folder + "old.rbk", dlg.FileName);
                 Assert.Equal("Overwrite existing file?\n", Assert.Single(asked));
+            }
+            using (var dlg = new FileDlg(true) { InitialDirectory = folder, Type = "rbk" })
+            {
+                DialogResult result = DialogResult.None;
+                var asked = Ui.Answer(() => result = dlg.ShowDialog(), form =>
+                {
+                    Ui.Field<TextBox>(form, "tbName").Text = "missing";
+                    form.BeginInvoke((MethodInvoker)(() => Ui.Click(form, "btnOK_Click")));
+                }, form =>
+                {
+                    form.DialogResult = DialogResult.OK;
+                    dlg.BeginInvoke((MethodInvoker)(() =>
+                    {
+                        Ui.Field<TextBox>(dlg, "tbName").Text = "old";
+                        Ui.Click(dlg, "btnOK_Click");
+                    }));
+                });
+                Assert.Equal(DialogResult.OK, result);
+                Assert.Equal(folder + "old.rbk", dlg.FileName);
+                Assert.Equal("File not found\n", Assert.Single(asked));
             }
             using (var dlg = new FileDlg(true))
             {

@@ -60,13 +60,15 @@ namespace Registry_Manager
 
 			if (!b)
 				{
-				File.Delete (fs.Name);
+				// DeleteFile closes the stream first; an open file can't be deleted.
+				fileName = fs.Name;
+				DeleteFile ();
 				String s1 = "Registry information could not be saved";
 				MessageBox.Show (s1, "File error");
 				return b;
 				}
 
-			// fileName is set only after a good header, so DeleteFile never removes a file this
+			// fileName is kept only after a good header, so DeleteFile never removes a file this
 			// object failed to create.
 			fileName = fs.Name;
 			return b;

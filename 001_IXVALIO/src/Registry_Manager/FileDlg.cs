@@ -171,7 +171,14 @@ namespace Registry_Manager
 			{
 				_filename += string.Format(".{0}", _type);
 			}
-			if(File.Exists(_filename))
+			if(fileOpen && !File.Exists(_filename))
+			{
+				MessageBox.Show("File not found\n", "Open", MessageBoxButtons.OK,
+					MessageBoxIcon.Exclamation, MessageBoxDefaultButton.Button1);
+				tbName.Focus();
+				return;
+			}
+			if(!fileOpen && File.Exists(_filename))
 			{
 				string message = "Overwrite existing file?\n";
 				DialogResult result = MessageBox.Show(message, "Confirm", 
