@@ -95,6 +95,23 @@ namespace Registry_Manager.Tests
         }
 
         [Fact]
+        public void AHeaderBlockWithNoItemsAndAKeyOnARootAloneAreRead()
+        {
+            string path = Backup.TempFile("root.rbk");
+            string item = Backup.Item("V", 4, Backup.Dword(1));
+            byte seed = 1;
+            using (var fs = FileIO.CreateOutputFile(path))
+            {
+                Assert.True(FileIO.Initialize(fs, Id, ref seed, null));
+                Assert.True(FileIO.PutExtraData(fs, FileIO.BLOCK_BEGIN + "SIZE=0 " + FileIO.KEY_BEGIN + @"\_EXTRADATA_" + FileIO.BLOCK_END, seed));
+                FileIO.Write(fs, FileIO.BLOCK_BEGIN + "SIZE=0 " + FileIO.KEY_BEGIN + "HKEY_USERS" + item + FileIO.BLOCK_END, seed);
+            }
+            RestoreReg reg;
+            Assert.Equal(new[] { "|" + item }, ReadKeys(path, out reg));
+            Assert.Equal("", reg.DeviceName);
+        }
+
+        [Fact]
         public void ExtractItemShowsEachTypeAsTheListDoes()
         {
             string items = Backup.Item("D", 4, Backup.Dword(-5))

@@ -74,9 +74,12 @@ namespace Registry_Manager.Tests
         }
 
         [Fact]
-        public void EditModifiesAValueAndSaveWritesItToTheSameFileKeepingANegativeDword()
+        public void EditModifiesAValueAndSaveWritesItToTheSameFileKeepingTheOtherValuesAsRead()
         {
-            string file = Backup.Sample(Backup.TempFile("edit.rbk"));
+            // An expandable and a multi-string value, which the list shows as binary and string.
+            string others = Backup.Item("Path", 2, Backup.Text("%windir%")) + Backup.Item("List", 7, Backup.Text("a\0b") + "0000");
+            string file = Backup.Write(Backup.TempFile("edit.rbk"), "Phone1", "HKEY_LOCAL_MACHINE", @"Software\Test",
+                Backup.Item("Count", 4, Backup.Dword(-5)) + Backup.Item("Title", 1, Backup.Text("Hello")) + others);
             var reg = new RestoreReg();
             Assert.True(reg.Open(file));
             using (var frm = new FrmRegEdit(reg))
@@ -86,8 +89,8 @@ namespace Registry_Manager.Tests
                 Ui.Click(frm, "mitFileSave_Click");
                 Assert.False(frm.MODIFIED);
             }
-            AssertSaved(file, Backup.Item("Count", 4, Backup.Dword(-5)) + Backup.Item("Title", 1, Backup.Text("Bye"))
-                + Backup.Item("Blob", 3, "0A0B0C"));
+            AssertSaved(file, Backup.Item("Count", 4, Backup.Dword(-5)) + Backup.Item("Title", 1, Backup.Text("Bye")) + others);
+            Assert.False(File.Exists(Path.Combine(Path.GetDirectoryName(file), "~bktmp")));
         }
 
         [Fact]

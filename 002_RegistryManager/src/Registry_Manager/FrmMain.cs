@@ -194,15 +194,15 @@ namespace Registry_Manager
 
             int height;
 
-            height = ( rcClient.Height - textPath.Height );
-            // The tree gets 60% of the height left over after the path box. The list gets the
-            // rest, so any rounding loss goes to the list. For example, 391 - 20 = 371 gives 222
-            // for the tree and 149 for the list.
+            height = ( rcClient.Height - textPath.Height - treeRegistry.Top );
+            // The tree gets 60% of the height left over after the menu bar and the path box. The
+            // list gets the rest, so any rounding loss goes to the list. For example,
+            // 391 - 20 - 24 = 347 gives 208 for the tree and 139 for the list.
             height = (int)( (float)height * 0.6 );
             treeRegistry.Width = rcClient.Width;
             treeRegistry.Height = height;
 
-            height = rcClient.Height - textPath.Height - treeRegistry.Height;
+            height = rcClient.Height - textPath.Height - treeRegistry.Bottom;
             listDetail.Width = rcClient.Width;
             listDetail.Height = height;
 
@@ -314,10 +314,9 @@ namespace Registry_Manager
                     destFile = fn.Substring( slashIndex + 1 );
                     destFile = String.Format( "{0}{1}", destPath, destFile );
 
-                    // The first failed copy ends the loop silently, and the remaining files are
-                    // not sent.
+                    // A failed copy is shown, and the remaining files are still sent.
                     if ( !InMobDevNative.InMobDev_CopyFileToDevice( fn, destFile ) )
-                        return;
+                        MessageBox.Show( String.Format( "Failed to copy file: \n{0}\n\nFrom PC to device\n{1}", fn, destFile ) );
                 }
             }
         }

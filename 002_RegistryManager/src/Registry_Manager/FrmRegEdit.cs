@@ -547,14 +547,16 @@ namespace Registry_Manager
 			string	tempFileName;
 			tempFileName = reg.FileName;
 
-			pos = tempFileName.LastIndexOf('\\');
+			pos = tempFileName.LastIndexOf(System.IO.Path.DirectorySeparatorChar);
 			
 			tempFileName = tempFileName.Substring(0, pos+1);
 			tempFileName = tempFileName + "~bktmp";
 
-			tempFileName = reg.FileName;
-
+			// The backup is written to a temporary file beside it and replaced only once that is
+			// whole, so a failed save leaves the backup as it was.
 			if(FileSaveAs( tempFileName )==false) return;
+			System.IO.File.WriteAllBytes(reg.FileName, System.IO.File.ReadAllBytes(tempFileName));
+			System.IO.File.Delete(tempFileName);
 			// Cleared only after a successful write, so a failed save still prompts on close. Save
 			// As never clears it.
 			MODIFIED = false;
@@ -605,7 +607,8 @@ EXIT:
 
 			if(rc==false)
 			{
-				// A partly written file is deleted, so a failed save leaves no file at that name.
+				// A partly written file is deleted, so a failed save leaves no file at that name;
+				// Save writes to a temporary file, so the backup itself stays.
 				bk.DeleteFile();
 				string message = "Registry information could not be saved";
 				System.Windows.Forms.MessageBox.Show(message, "File error" );
@@ -765,12 +768,14 @@ EXIT:
 			System.Windows.Forms.DialogResult result;
 
 			result = frm.ShowDialog();
+			string newValue = frm.VALUE;
+			frm.Dispose();
 
 			if(result != System.Windows.Forms.DialogResult.OK) return;
 
 			// An unchanged value leaves MODIFIED untouched, so closing will not ask to save.
-			if(value == frm.VALUE) return;
-			value = frm.VALUE;
+			if(value == newValue) return;
+			value = newValue;
 
 			item.SubItems[2].Text = value;
 			ModifyRegItems();
@@ -788,10 +793,25 @@ EXIT:
 
 			System.Windows.Forms.ListViewItem		item;
 
+			// A row whose value is shown as it was read keeps its item as read, so values of the
+			// types that the list shows as another type keep their type and data.
+			string	read = (string) node.Tag;
+			int		start = 0, next;
+			string	readName, readType, readValue;
+
 			for(int index =0, count = listDetail.Items.Count;
 				index < count; index ++)
 			{
 				item = listDetail.Items[index];
+
+				next = RestoreReg.ExtractItem(read, start, out readName, out readType, out readValue);
+				if(readValue == item.SubItems[2].Text)
+				{
+					items += read.Substring(start, next - start);
+					start = next;
+					continue;
+				}
+				start = next;
 
 				items += IXVALIO.Utilities.FileIO.FileIO.NAME_BEGIN;
 				items += item.Text;

@@ -74,6 +74,7 @@ namespace Registry_Manager
         internal bool Open(string file)
         {
             _filePathName = file;
+            _deviceName = "";
             // FileShare.ReadWrite lets the backup be opened while another process still has it
             // open for writing.
             fs = new FileStream(_filePathName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite, 8192);
@@ -291,8 +292,8 @@ namespace Registry_Manager
             int lenSubset, index;
             int newStartIndex = startIndex;
             // Starts the search one place later so the name marker at startIndex does not end the
-            // item straight away.
-            index = items.IndexOf(FileIO.NAME_BEGIN, newStartIndex + 1);
+            // item straight away; at the end of the text there is nothing to search.
+            index = newStartIndex < items.Length ? items.IndexOf(FileIO.NAME_BEGIN, newStartIndex + 1) : -1;
             if( index != -1 )
             {
                 lenSubset = index - newStartIndex;
@@ -480,9 +481,14 @@ namespace Registry_Manager
             }
             str = Conv.BytesToString(data, index, lenBuf);
             index += lenBuf;
-            // The text before the first backslash is the root name. A key with no backslash
-            // throws, since Substring gets a length of -1.
+            // The text before the first backslash is the root name. A key with no backslash is a
+            // root key alone, with an empty sub key.
             lenBuf1  = str.IndexOf('\\');
+            if (lenBuf1 < 0)
+            {
+                lenBuf1 = str.Length;
+                str += "\\";
+            }
             subKey = str.Substring(lenBuf1+1);
             str = str.Substring(0, lenBuf1);
             // Root names that are not listed leave hKeyRoot at IntPtr.Zero, the same value used
