@@ -467,19 +467,19 @@ namespace Registry_Manager
 			string defName="";
 			// Only the four predefined root handles are shown; keys under any other root are
 			// skipped.
-			if(hKeyRoot == new System.IntPtr(unchecked((int)0x80000000)))
+			if(hKeyRoot == IXVALIO.PInvoke_InMobDev.HKEY.CLASSES_ROOT)
 			{
 				defName = "HKEY_CLASSES_ROOT";
 			}
-			else if(hKeyRoot == new System.IntPtr(unchecked((int)0x80000001)))
+			else if(hKeyRoot == IXVALIO.PInvoke_InMobDev.HKEY.CURRENT_USER)
 			{
 				defName = "HKEY_CURRENT_USER";
 			}
-			else if(hKeyRoot == new System.IntPtr(unchecked((int)0x80000002)))
+			else if(hKeyRoot == IXVALIO.PInvoke_InMobDev.HKEY.LOCAL_MACHINE)
 			{
 				defName = "HKEY_LOCAL_MACHINE";
 			}
-			else if(hKeyRoot == new System.IntPtr(unchecked((int)0x80000003)))
+			else if(hKeyRoot == IXVALIO.PInvoke_InMobDev.HKEY.USERS)
 			{
 				defName = "HKEY_USERS";
 			}

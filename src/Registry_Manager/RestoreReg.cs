@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 using IXVALIO;
+using IXVALIO.PInvoke_InMobDev;
 using System.IO;
 using System.Windows.Forms;
 using Conv = IXVALIO.Methods.Convert;
@@ -495,21 +496,19 @@ namespace Registry_Manager
             // for "no key".
             if (str == "HKEY_CLASSES_ROOT")
             {
-                // These are the predefined Win32 root key handles, 0x80000000 to 0x80000003,
-                // written as signed 32-bit values.
-                hKeyRoot = new IntPtr(-2147483648);
+                hKeyRoot = HKEY.CLASSES_ROOT;
             }
             if (str == "HKEY_CURRENT_USER")
             {
-                hKeyRoot = new IntPtr(-2147483647);
+                hKeyRoot = HKEY.CURRENT_USER;
             }
             if (str == "HKEY_LOCAL_MACHINE")
             {
-                hKeyRoot = new IntPtr(-2147483646);
+                hKeyRoot = HKEY.LOCAL_MACHINE;
             }
             if (str == "HKEY_USERS")
             {
-                hKeyRoot = new IntPtr(-2147483645);
+                hKeyRoot = HKEY.USERS;
             }
             return index;
         }
