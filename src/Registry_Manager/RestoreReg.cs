@@ -8,7 +8,6 @@ using System.Windows.Forms;
 using Conv = IXVALIO.Methods.Convert;
 using FileIO = IXVALIO.Utilities.FileIO.FileIO ;
 using Microsoft.WindowsMobile.SharedSource.Utilities;
-using ErrorRegistry  = Microsoft.WindowsMobile.SharedSource.Utilities.Registry;
 
 namespace Registry_Manager
 {
@@ -80,7 +79,7 @@ namespace Registry_Manager
             // open for writing.
             fs = new FileStream(_filePathName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite, 8192);
             bool fStatus;
-            string id = "REGISTRY_KEY_FILE";
+            string id = FileIO.HEADER_REGISTRY_KEY;
             // On success InitRead leaves the stream past the header and fills the encryption byte
             // and the header's extra data.
             fStatus = FileIO.InitRead(fs, id, ref _encrypt, ref header);
@@ -355,7 +354,6 @@ namespace Registry_Manager
             string rawName;
             int rawType;
             string rawData;
-            int origValType;
             int newStartIndex = ExtractItem(items, startIndex, out rawName, out rawType, out rawData);
             if (newStartIndex == -1)
             {
@@ -364,11 +362,10 @@ namespace Registry_Manager
             name = rawName ;
             byte[] buf;
             string sVal;
-            origValType = rawType;
-            switch (origValType)
+            switch (rawType)
             {
                 case REG_TYPE_DWORD:
-                    type = ErrorRegistry.ValueType.REG_DWORD.ToString();
+                    type = Registry.ValueType.REG_DWORD.ToString();
                     buf = FileIO.StringToHex(rawData);
                     value = BitConverter.ToInt32(buf,0).ToString();
                     break;
@@ -376,13 +373,13 @@ namespace Registry_Manager
                 // Multi-strings decode like plain strings; the null separators in between stay in
                 // the text and only trailing ones are cut.
                 case REG_TYPE_MULTI_STRING:
-                    type = ErrorRegistry.ValueType.REG_STRING.ToString();
+                    type = Registry.ValueType.REG_STRING.ToString();
                     buf = FileIO.StringToHex(rawData);
                     sVal = System.Text.UnicodeEncoding.Unicode.GetString(buf, 0, buf.Length);
                     value = sVal.TrimEnd(new char[] { '\0' });
                     break;
                 default:
-                    type = ErrorRegistry.ValueType.REG_BINARY.ToString();
+                    type = Registry.ValueType.REG_BINARY.ToString();
                     value = rawData;
                     break;
             }
