@@ -826,10 +826,10 @@ EXIT:
 
 				switch(t)
 				{
-					// Type 3 data is written exactly as shown in the list.
-					case 3:
+					// Binary data is written exactly as shown in the list.
+					case (int)Microsoft.WindowsMobile.SharedSource.Utilities.Registry.ValueType.REG_BINARY:
 						break;
-					case 4:
+					case (int)Microsoft.WindowsMobile.SharedSource.Utilities.Registry.ValueType.REG_DWORD:
 						int		numI;
 						byte[]	numB;
 						// Parsed as an Int32 and written as its four bytes in machine order.
@@ -837,7 +837,7 @@ EXIT:
 						numB = System.BitConverter.GetBytes(numI);
 						type = IXVALIO.Utilities.FileIO.FileIO.HexToString(numB);
 						break;
-					case 1:
+					case (int)Microsoft.WindowsMobile.SharedSource.Utilities.Registry.ValueType.REG_STRING:
 						// Written as UTF-16 bytes followed by a two-byte zero terminator.
 						numB = System.Text.Encoding.Unicode.GetBytes(type);
 						type = IXVALIO.Utilities.FileIO.FileIO.HexToString(numB);
