@@ -111,7 +111,7 @@ namespace Registry_Manager
         /// </summary>
         int EnumDirs(string strPath, string strFilter, TreeNode nodeParent)
         {
-            using (var dummy = new CWaitCursor())
+            using (new CWaitCursor())
             {
                 if (ppInMobDev == IntPtr.Zero)
                     return 0;
@@ -140,7 +140,7 @@ namespace Registry_Manager
                 while (fResult)
                 {
                     //if the directory attribute is set we do not have a file, we have a folder.
-                    if (((WFD.dwFileAttributes & (long)InMobDevNative.FILE_ATTRIBUTE_DIRECTORY) > 0))
+                    if (((WFD.dwFileAttributes & InMobDevNative.FILE_ATTRIBUTE_DIRECTORY) > 0))
                     {
                         //add the folder names to the array.
                         arrDirs.Add(WFD.Name);
@@ -177,7 +177,7 @@ namespace Registry_Manager
                         while (fResult)
                         {
                             //if the directory attribute is set we do not have a file, we have a folder.
-                            if (((WFD.dwFileAttributes & (long)InMobDevNative.FILE_ATTRIBUTE_DIRECTORY) > 0))
+                            if (((WFD.dwFileAttributes & InMobDevNative.FILE_ATTRIBUTE_DIRECTORY) > 0))
                             {
                                 //We add the directory to the parent tree node and set its tag value to 1, 
                                 //1 means that the subdirectories of this node still have to be read when it is expanded.
@@ -220,7 +220,7 @@ namespace Registry_Manager
             if (ppInMobDev == IntPtr.Zero)
                 return;
 
-            using (var dummy = new CWaitCursor())
+            using (new CWaitCursor())
             {
                 //Clear the list view
                 listDetail.BeginUpdate();
@@ -248,7 +248,7 @@ namespace Registry_Manager
                 {
                     // Folders and files are collected apart so that all folders are listed before
                     // any file.
-                    if ((WFD.dwFileAttributes & (long)InMobDevNative.FILE_ATTRIBUTE_DIRECTORY) != 0)
+                    if ((WFD.dwFileAttributes & InMobDevNative.FILE_ATTRIBUTE_DIRECTORY) != 0)
                     {
                         arrayDirLst.Add(WFD); //folder
                     }
@@ -454,7 +454,7 @@ namespace Registry_Manager
             int nListWidth = listDetail.ClientRectangle.Width;
             // The columns take 3+2+1+3 = 9 fifths, which is 180% of the width. A list 240 wide
             // gives nCol 48 and columns of 144, 96, 48 and 144.
-            float fltCol = (float)nListWidth * 0.2f;
+            float fltCol = nListWidth * 0.2f;
             int nCol = (int)fltCol;
 
             listDetail.Columns.Add("Name", nCol * 3, HorizontalAlignment.Left);

@@ -391,11 +391,11 @@ namespace Registry_Manager
 			colw =  (int)fcolw;
 			// Columns take 3, 2 and 4 fifths of the client width. Example: width 400 gives 240,
 			// 160 and 320, which is wider than the list.
-			listDetail.Columns.Add("Name",(int) ( colw*3 ), 
+			listDetail.Columns.Add("Name", colw*3, 
 				System.Windows.Forms.HorizontalAlignment.Left );
-			listDetail.Columns.Add("Type", (int)( colw*2 ),
+			listDetail.Columns.Add("Type", colw*2,
 				System.Windows.Forms.HorizontalAlignment.Left );
-			listDetail.Columns.Add("Data", (int)( colw*4 ),
+			listDetail.Columns.Add("Data", colw*4,
 				System.Windows.Forms.HorizontalAlignment.Left );
 		}
 		void
